@@ -53,4 +53,12 @@ public class LauncherTests : IDisposable
             Assert.Equal(Color.FromArgb(64, 226, 234).ToArgb(), image.GetPixel(380, 526).ToArgb());
         }
     }
+
+    [Fact]
+    public void MaviKodStartsTheClientBesideItWithTheWorkdir()
+    {
+        Assert.Equal(0, Run(Launcher("MaviKod")));
+        string workdir = Path.Combine(_home, "Express Telegram");
+        Assert.Contains("-workdir " + workdir, File.ReadAllText(Path.Combine(workdir, "client.log")));
+    }
 }
