@@ -61,4 +61,36 @@ public class LauncherTests : IDisposable
         string workdir = Path.Combine(_home, "Express Telegram");
         Assert.Contains("-workdir " + workdir, File.ReadAllText(Path.Combine(workdir, "client.log")));
     }
+
+    /// <summary>The install folder that BundleIdentity.Key names.</summary>
+    string KaravelInstall => Path.Combine(_home, "Express Telegram", "packages",
+        "AE0D7E89FE051167CD73AFC44CEB2C6D9473AB62B8268D120CDB1487A9AED894");
+
+    [Fact]
+    public void KaravelStudyoUnpacksItsPackageAndStartsTheClient()
+    {
+        Assert.Equal(0, Run(Launcher("KaravelStudyo")));
+        Assert.True(File.Exists(Path.Combine(KaravelInstall, "bin", "ExpressTelegramCore.exe")));
+        string workdir = Path.Combine(_home, "Express Telegram");
+        Assert.Contains("-workdir " + workdir, File.ReadAllText(Path.Combine(workdir, "client.log")));
+    }
+
+    [Fact]
+    public void KaravelStudyoReusesAReadyInstallAndSetsADamagedOneAside()
+    {
+        string launcher = Launcher("KaravelStudyo"), packages = Path.GetDirectoryName(KaravelInstall);
+        string core = Path.Combine(KaravelInstall, "bin", "ExpressTelegramCore.exe");
+        Assert.Equal(0, Run(launcher));
+        byte[] good = File.ReadAllBytes(core);
+        File.WriteAllText(Path.Combine(KaravelInstall, "left.txt"), "");
+        Assert.Equal(0, Run(launcher));
+        Assert.True(File.Exists(Path.Combine(KaravelInstall, "left.txt")));
+
+        File.AppendAllText(core, "damaged");
+        Assert.Equal(0, Run(launcher));
+        Assert.Equal(good, File.ReadAllBytes(core));
+        string damaged = Assert.Single(Directory.GetDirectories(packages, ".damaged-*"));
+        Assert.True(File.Exists(Path.Combine(damaged, "left.txt")));
+        Assert.Empty(Directory.GetDirectories(packages, ".extract-*"));
+    }
 }
