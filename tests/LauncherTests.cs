@@ -39,6 +39,17 @@ public class LauncherTests : IDisposable
         }
     }
 
+    /// <summary>The client stand-in notes its arguments in the roaming data folder it was pointed at.</summary>
+    void AssertClientGotTheWorkdir()
+    {
+        string workdir = Path.Combine(_home, "Express Telegram");
+        Assert.Contains("-workdir " + workdir, File.ReadAllText(Path.Combine(workdir, "client.log")));
+    }
+
+    /// <summary>The install folder that BundleIdentity.Key names.</summary>
+    string KaravelInstall => Path.Combine(_home, "Express Telegram", "packages",
+        "AE0D7E89FE051167CD73AFC44CEB2C6D9473AB62B8268D120CDB1487A9AED894");
+
     [Theory]
     [InlineData("KaravelStudyo")]
     [InlineData("MaviKod")]
@@ -58,21 +69,15 @@ public class LauncherTests : IDisposable
     public void MaviKodStartsTheClientBesideItWithTheWorkdir()
     {
         Assert.Equal(0, Run(Launcher("MaviKod")));
-        string workdir = Path.Combine(_home, "Express Telegram");
-        Assert.Contains("-workdir " + workdir, File.ReadAllText(Path.Combine(workdir, "client.log")));
+        AssertClientGotTheWorkdir();
     }
-
-    /// <summary>The install folder that BundleIdentity.Key names.</summary>
-    string KaravelInstall => Path.Combine(_home, "Express Telegram", "packages",
-        "AE0D7E89FE051167CD73AFC44CEB2C6D9473AB62B8268D120CDB1487A9AED894");
 
     [Fact]
     public void KaravelStudyoUnpacksItsPackageAndStartsTheClient()
     {
         Assert.Equal(0, Run(Launcher("KaravelStudyo")));
         Assert.True(File.Exists(Path.Combine(KaravelInstall, "bin", "ExpressTelegramCore.exe")));
-        string workdir = Path.Combine(_home, "Express Telegram");
-        Assert.Contains("-workdir " + workdir, File.ReadAllText(Path.Combine(workdir, "client.log")));
+        AssertClientGotTheWorkdir();
     }
 
     [Fact]
