@@ -27,8 +27,8 @@ internal static class Program
             // showing any window. It returns 0 only if the save does not throw.
             if (args.Length == 2 && args[0] == "--render-branding")
             {
-                using (Bitmap logo = LoadLogo()) using (Bitmap argb = new Bitmap(480, 560))
-                using (Graphics graphics = Graphics.FromImage(argb)) { PaintBranding(graphics, logo, 1.0f); argb.Save(Path.GetFullPath(args[1]), ImageFormat.Png); }
+                using (Bitmap logo = LoadLogo()) using (Bitmap bitmap = new Bitmap(480, 560))
+                using (Graphics graphics = Graphics.FromImage(bitmap)) { PaintBranding(graphics, logo, 1.0f); bitmap.Save(Path.GetFullPath(args[1]), ImageFormat.Png); }
                 return 0;
             }
             string corePath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "bin", "ExpressTelegramCore.exe");
@@ -50,14 +50,14 @@ internal static class Program
         graphics.DrawImage(logo, new Rectangle(70, 24, 340, 340));
         using (Font title = new Font("Bahnschrift", 31, FontStyle.Bold, GraphicsUnit.Pixel))
         using (Font caption = new Font("Segoe UI", 11, FontStyle.Regular, GraphicsUnit.Pixel))
-        using (Font separator = new Font("Segoe UI", 12, FontStyle.Regular, GraphicsUnit.Pixel))
+        using (Font tagline = new Font("Segoe UI", 12, FontStyle.Regular, GraphicsUnit.Pixel))
         using (StringFormat centered = new StringFormat { Alignment = StringAlignment.Center, LineAlignment = StringAlignment.Center })
         using (LinearGradientBrush titleBrush = new LinearGradientBrush(new Point(80, 400), new Point(400, 400), Color.FromArgb(153, 255, 255), Color.FromArgb(255, 168, 249)))
         using (SolidBrush muted = new SolidBrush(Color.FromArgb(170, 187, 210))) using (SolidBrush cyan = new SolidBrush(Color.FromArgb(64, 226, 234)))
         {
             graphics.DrawString("Mavi Kod", title, titleBrush, new RectangleF(24, 382, 432, 56), centered);
             graphics.DrawString("T E L E G R A M   •   W I N D O W S", caption, muted, new RectangleF(24, 440, 432, 28), centered);
-            graphics.DrawString("Mesajlarınız, tek bir yerde.", separator, muted, new RectangleF(24, 478, 432, 24), centered);
+            graphics.DrawString("Mesajlarınız, tek bir yerde.", tagline, muted, new RectangleF(24, 478, 432, 24), centered);
             // The bar is clamped to 5%..100% of 292 px. For example, a progress of 0.5 gives 146
             // px, 0 still draws about 14.6 px, and values past 1 stay at 292 px.
             graphics.FillRectangle(cyan, 94, 526, 292 * Math.Max(.05f, Math.Min(progress, 1)), 2);
@@ -92,8 +92,7 @@ internal sealed class SplashWindow : Form
             Directory.CreateDirectory(dataDir);
             // The data folder is quoted because the path contains a space ("Express Telegram").
             // Its parent folder in the user's profile may contain spaces too.
-            ProcessStartInfo info = new ProcessStartInfo { FileName = _corePath, Arguments = "-workdir \"" + dataDir + "\"", WorkingDirectory = Path.GetDirectoryName(_corePath), UseShellExecute = false };
-            _core = Process.Start(info);
+            _core = Process.Start(new ProcessStartInfo { FileName = _corePath, Arguments = "-workdir \"" + dataDir + "\"", WorkingDirectory = Path.GetDirectoryName(_corePath), UseShellExecute = false });
         }
 
         if (_core != null)
